@@ -229,7 +229,6 @@ namespace SyncEmployeeData
         /// </summary>
         public void SelectDetailAttendendance(string dtFromDate, string dtToDate, string empId, string empName, string levId, string UserGroupName, string GradeLevel, string strSwipeCard, int ParentId, int DesignationId, string Gender, int EmployeeCategory, int EmployeeType, int EmpAutoID, string FolderPath)
         {
-            DataSet ds = new DataSet();
             try
             {
                 using (SqlConnection cn = new SqlConnection(constr))
