@@ -141,8 +141,7 @@ namespace SyncEmployeeData
                         cmd.Parameters.AddWithValue("@ToDate", To);
                         cmd.CommandTimeout = 0;
                         con.Open();
-                        object rest = cmd.ExecuteScalar();
-                        data = rest.ToString();
+                        data = cmd.ExecuteScalar().ToString();
                         con.Close();
                     }
                 }
@@ -175,8 +174,7 @@ namespace SyncEmployeeData
                         cmd.Parameters.AddWithValue("@Status", status);
                         cmd.CommandTimeout = 0;
                         con.Open();
-                        object rest = cmd.ExecuteScalar();
-                        data = rest.ToString();
+                        data = cmd.ExecuteScalar().ToString();
                         con.Close();
                     }
                 }
