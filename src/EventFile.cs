@@ -36,7 +36,7 @@ namespace SyncEmployeeData
             }
             catch (Exception ex)
             {
-                InsertErrorsIntoDatabase("ImportFilesContent_Elbedex", Filedataname + " Error : " + ex.Message.ToString());
+                InsertErrorsIntoDatabase("ImportFilesContent_Elbedex", Filedataname + " Error : " + ex.Message);
             }
         }
 
@@ -91,7 +91,7 @@ namespace SyncEmployeeData
             }
             catch (Exception ex)
             {
-                InsertErrorsIntoDatabase("GetFolderPath", " Error : " + ex.Message.ToString());
+                InsertErrorsIntoDatabase("GetFolderPath", " Error : " + ex.Message);
             }
             return ds;
         }
@@ -148,7 +148,7 @@ namespace SyncEmployeeData
             }
             catch (Exception ex)
             {
-                InsertErrorsIntoDatabase("CheckDuplicateOndutyRecord", " Error : " + employeenumber + "-" + ex.Message.ToString());
+                InsertErrorsIntoDatabase("CheckDuplicateOndutyRecord", " Error : " + employeenumber + "-" + ex.Message);
             }
             return data;
         }
@@ -181,7 +181,7 @@ namespace SyncEmployeeData
             }
             catch (Exception ex)
             {
-                InsertErrorsIntoDatabase("CheckDuplicateLeaveRecord", " Error : " + employeenumber + "-" + ex.Message.ToString());
+                InsertErrorsIntoDatabase("CheckDuplicateLeaveRecord", " Error : " + employeenumber + "-" + ex.Message);
             }
             return data;
         }
@@ -215,7 +215,7 @@ namespace SyncEmployeeData
             }
             catch (Exception ex)
             {
-                InsertErrorsIntoDatabase("CheckFileUpdatedorNot", PathwithFileName + " Error : " + ex.Message.ToString());
+                InsertErrorsIntoDatabase("CheckFileUpdatedorNot", PathwithFileName + " Error : " + ex.Message);
 
             }
             return data;
@@ -271,7 +271,7 @@ namespace SyncEmployeeData
             {
                 // The values are joined with no separators, so the logged text runs dates, level,
                 // parent and grade together.
-                InsertErrorsIntoDatabase("SelectDetailAttendendance", " Error : " + dtFromDate + dtToDate + levId + ParentId + GradeLevel + "-" + ex.Message.ToString());
+                InsertErrorsIntoDatabase("SelectDetailAttendendance", " Error : " + dtFromDate + dtToDate + levId + ParentId + GradeLevel + "-" + ex.Message);
             }
         }
 
@@ -313,7 +313,7 @@ namespace SyncEmployeeData
             }
             catch (Exception ex)
             {
-                InsertErrorsIntoDatabase("GetPayrollDates", " Error : " + ex.Message.ToString());
+                InsertErrorsIntoDatabase("GetPayrollDates", " Error : " + ex.Message);
             }
             return ds;
         }
@@ -337,7 +337,7 @@ namespace SyncEmployeeData
             }
             catch (Exception ex)
             {
-                InsertErrorsIntoDatabase("GetLeaveTypes", " Error : " + ex.Message.ToString());
+                InsertErrorsIntoDatabase("GetLeaveTypes", " Error : " + ex.Message);
             }
             return ds;
         }
@@ -366,7 +366,7 @@ namespace SyncEmployeeData
             }
             catch (Exception ex)
             {
-                InsertErrorsIntoDatabase("UpdatePayrollReport", PayrollReportName + " Error : " + ex.Message.ToString());
+                InsertErrorsIntoDatabase("UpdatePayrollReport", PayrollReportName + " Error : " + ex.Message);
             }
         }
     }
